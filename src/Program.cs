@@ -245,6 +245,7 @@ namespace ConsoleApplication1
                             }
 
                         }
+                        return 0;
                     }
                 }
                 #endregion
