@@ -26,11 +26,11 @@ namespace Puma.Net.Utilities
         /// </summary>
         public static PumaLanguage GetSupportedLanguage(PumaPage page, string name)
         {
-            foreach (PumaLanguage language in Enum.GetValues<PumaLanguage>())
+            foreach (string installed in GetSupportedLanguages(page))
             {
-                if (string.Equals(language.ToString(), name, StringComparison.OrdinalIgnoreCase) && page.IsInstalled(language))
+                if (string.Equals(installed, name, StringComparison.OrdinalIgnoreCase))
                 {
-                    return language;
+                    return Enum.Parse<PumaLanguage>(installed);
                 }
             }
             throw new ArgumentException("Language not supported or not installed: " + name);
