@@ -44,8 +44,8 @@ namespace bfarOcr.Tests
         public void RecognizesGermanToAnsiTextFileBesideTheImage()
         {
             Assert.Equal(0, Run("-i:" + Image("de.png")).Code);
-            string text = Encoding.Latin1.GetString(File.ReadAllBytes(Path.Combine(Folder, "de.txt")));
-            Assert.Equal("Größere Äpfel für Müller\n\nÜbung macht den Meister", text);
+            string text = CodePagesEncodingProvider.Instance.GetEncoding(1252).GetString(File.ReadAllBytes(Path.Combine(Folder, "de.txt")));
+            Assert.Equal("Größere Äpfel für 25 € bei Müller\n\nÜbung macht den Meister", text);
         }
 
         [Fact]
@@ -62,7 +62,7 @@ namespace bfarOcr.Tests
         {
             (int code, string printed) = Run("-i:" + Image("de.png"), "-console");
             Assert.Equal(0, code);
-            Assert.Equal("Größere Äpfel für Müller\n\nÜbung macht den Meister\n", printed);
+            Assert.Equal("Größere Äpfel für 25 € bei Müller\n\nÜbung macht den Meister\n", printed);
             Assert.False(File.Exists(Path.Combine(Folder, "de.txt")));
         }
 

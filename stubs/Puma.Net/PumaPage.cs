@@ -80,11 +80,11 @@ namespace Puma.Net
         }
 
         /// <summary>
-        /// Writes the recognized text in an ANSI encoding; Latin-1 stands in for the Windows code page.
+        /// Writes the recognized text in the ANSI code page of a German Windows, Windows-1252.
         /// </summary>
         public void RecognizeToFile(string fileName)
         {
-            File.WriteAllText(fileName, RecognizeToString(), Encoding.Latin1);
+            File.WriteAllText(fileName, RecognizeToString(), CodePagesEncodingProvider.Instance.GetEncoding(1252));
         }
 
         private static string RunTesseract(List<string> arguments)
