@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 
 using Puma.Net;
@@ -19,7 +18,6 @@ namespace ConsoleApplication1
             string ACall = "";
             string Inputfile = "";
             string Outputfile = "";
-            string cuneiformresult = "";
             string Language = "German";
             bool GetLanguages  = false;
             bool OCRSucceeded = false;
@@ -145,8 +143,7 @@ namespace ConsoleApplication1
                     return 3;
                 }
 
-                FileInfo TheImageFile = new FileInfo(Inputfile);
-                string BitmapExtension = TheImageFile.Extension;
+                string BitmapExtension = new FileInfo(Inputfile).Extension;
 
                 bool hit = false;
 
@@ -218,8 +215,7 @@ namespace ConsoleApplication1
                             else
                             {
                                 // In console mode no file is written, so Outputfile is not used.
-                                cuneiformresult = puma.RecognizeToString();
-                                Console.WriteLine(cuneiformresult);
+                                Console.WriteLine(puma.RecognizeToString());
                             }
                         }
                         catch (Exception eOCR)
@@ -235,13 +231,12 @@ namespace ConsoleApplication1
                     }
                     else
                     {
-                        List<string> TestEnum = new List<string>(LanguageStrings.GetSupportedLanguages(puma));
-                        // In console mode the list is produced but nothing is printed.
-                        foreach(string TestEnumValue in TestEnum)
+                        // In console mode the languages are looked up but nothing is printed.
+                        foreach(string SupportedLanguage in LanguageStrings.GetSupportedLanguages(puma))
                         {
                             if (!OutputToConsole)
                             {
-                                Console.WriteLine(TestEnumValue);
+                                Console.WriteLine(SupportedLanguage);
                             }
 
                         }
@@ -262,7 +257,7 @@ namespace ConsoleApplication1
             {
                 if (!OutputToConsole)
                 {
-                    Console.WriteLine("Error while starting. Inner error message: " + ex.Message + "");
+                    Console.WriteLine("Error while starting. Inner error message: " + ex.Message);
                 }
                 return 6;
             }
