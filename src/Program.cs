@@ -23,7 +23,7 @@ namespace ConsoleApplication1
             bool OCRSucceeded = false;
             bool OutputToConsole = false;
             bool Help = false;
-            bool OutputImageText = false;
+            bool UseTextFormat = false;
             bool OneColumn = false;
 
             foreach (string parameter in args)
@@ -51,7 +51,7 @@ namespace ConsoleApplication1
 
                     if (parameter == "-usetextformat")
                     {
-                        OutputImageText = true;
+                        UseTextFormat = true;
                     }
 
                     if (parameter == "-onecolumn")
@@ -202,7 +202,7 @@ namespace ConsoleApplication1
                         puma.Language = LanguageStrings.GetSupportedLanguage(puma, Language);
                         puma.AutoRotateImage = true;
                         puma.OneColumnMode = OneColumn;
-                        puma.UseTextFormating = OutputImageText;
+                        puma.UseTextFormating = UseTextFormat;
 
                         // This inner handler catches recognition errors first so they map to 7 and
                         // not to the outer 5 or 6.
